@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ComponentFramework.Core;
+using SlimDX;
+using MTV3D65;
+
+using ComponentFramework.Tools;
+
+namespace Stimergy {
+    /// <summary>
+    /// Order -2 lets this component load and update ahead of components with a higher order.
+    /// </summary>
+    [AutoLoad]
+    class AntLions : Component, IAntLionsService {
+        [ServiceDependency]
+        IGameStateService GameState { get; set; }
+
+        [ServiceDependency]
+        IPicnicClothService PicnicCloth { get; set; }
+
+        public List<AntLion> AntLionActors { get; private set; }
+
+        public AntLions(ICore core)
+            : base(core) {
+            this.AntLionActors = new List<AntLion>();
+            this.Order = -2;
+        }
+
+        public override void Initialize() {
+            this.GameState.Restarted += Restart;
+        }
+
+        /// <summary>
+        /// Places one pit at random, 4 or more cells inside each edge, and retries until it is
+        /// clear of the other pits and the cloth.
+        /// </summary>
+        void Spawn() {
+            Vector2 minimum;
+            Vector2 position;
+            do {
+                position = new Vector2(RandomHelper.Random.Next(4, (int)this.GameState.LevelSize.X - 4),
+                    RandomHelper.Random.Next(4, (int)this.GameState.LevelSize.Y - 4));
+                // Per axis, the smallest gap to any pit so far. It starts at MaxValue so that the
+                // first pit always passes the check against the others.
+                minimum = new Vector2(float.MaxValue, float.MaxValue);
+                foreach (var actor in this.AntLionActors) {
+                    minimum = Vector2.Minimize(MathHelper.Abs(position - actor.Emplacement), minimum);
+                }
+                // The check takes the larger axis gap, so a spot is rejected only when it is
+                // within 8 cells on both X and Y. If the level has no free spot, this loop never
+                // ends.
+                minimum = Vector2.Minimize(MathHelper.Abs(position - this.PicnicCloth.Emplacement), minimum);
+            } while (Math.Max(minimum.X, minimum.Y) <= 8);
+
+            var ant = new AntLion(this.Core) { Emplacement = position };
+            this.Core.LoadComponent(ant);
+            this.AntLionActors.Add(ant);
+        }
+
+        /// <summary>
+        /// Unloads the old pits before clearing the list, so none stays loaded after losing its
+        /// reference.
+        /// </summary>
+        void Restart() {
+            foreach (var ant in this.AntLionActors) {
+                this.Core.UnloadComponent(ant);
+            }
+            this.AntLionActors.Clear();
+            for (int i = 0; i < GameState.Flags.AntLionCount; ++i) {
+                this.Spawn();
+            }
+        }
+    }
+}
