@@ -11,8 +11,13 @@ namespace Stimergy
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            // Run enters the core's game loop and returns when the window closes.
-            new MyCore().Run();
+            // The settings dialog comes first: Exit ends the program, Start runs the game.
+            using (var chooser = new SettingsChooser())
+            {
+                if (chooser.ShowDialog() != DialogResult.OK) return;
+                // Run enters the core's game loop and returns when the window closes.
+                new MyCore().Run(chooser.ChosenSettings);
+            }
         }
 
         protected override void Initialize()
