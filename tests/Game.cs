@@ -45,6 +45,41 @@ namespace Stimergy.Tests
             Raise("OnKey" + what, new KeyEventArgs(key));
         }
 
+        public void Click(Point at)
+        {
+            Mouse("Down", MouseButtons.Left, at);
+            Mouse("Up", MouseButtons.Left, at);
+            Frames(1);
+        }
+
+        /// <summary>
+        /// A click on the splash screen starts level 1.
+        /// </summary>
+        public void StartLevel1()
+        {
+            Frames(1);
+            Click(new Point(10, 10));
+            Frames(1);
+        }
+
+        /// <summary>
+        /// The window pixel where the camera shows the point of the ground.
+        /// </summary>
+        public Point PixelOf(float x, float y)
+        {
+            float screenX = 0, screenY = 0;
+            Core.Screen2DImmediate.Math_3DPointTo2D(new MTV3D65.TV_3DVECTOR(x, y, 0), ref screenX, ref screenY);
+            return new Point((int)Math.Round(screenX), (int)Math.Round(screenY));
+        }
+
+        /// <summary>
+        /// The last frame drawn, at a window pixel.
+        /// </summary>
+        public Color Pixel(Point at)
+        {
+            return Get<Bitmap>(Core.Engine, "backBuffer").GetPixel(at.X, at.Y);
+        }
+
         void Raise(string method, EventArgs args)
         {
             typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Window, new object[] { args });
