@@ -139,15 +139,18 @@ namespace Stimergy
         }
 
         /// <summary>
-        /// Replaces any older trail at this cell so its fade restarts; the key is removed first
-        /// because Dictionary.Add throws on a duplicate key.
+        /// Replaces any older trail at this cell so its fade restarts; the older one is unloaded
+        /// and its key removed first because Dictionary.Add throws on a duplicate key.
         /// </summary>
         private void MarkTrail()
         {
             var cell = new AntTrail(Core) {Emplacement = Emplacement};
 
             if (Ants.TrailCells.ContainsKey(Emplacement))
+            {
+                Core.UnloadComponent(Ants.TrailCells[Emplacement]);
                 Ants.TrailCells.Remove(Emplacement);
+            }
 
             Ants.TrailCells.Add(Emplacement, cell);
             Core.LoadComponent(cell);

@@ -1,6 +1,7 @@
 // Stand-in for the irrKlang sound library: a silent sound device with the members the game's
-// sound player calls. It plays nothing, but keeps each sound's state: paused, stopped, and
-// finished once a sound that does not loop has played its length (read from the WAV header).
+// sound player calls. It plays nothing, but counts how often each source was played and keeps
+// each sound's state: paused, stopped, and finished once a sound that does not loop has played
+// its length (read from the WAV header).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -30,6 +31,7 @@ namespace IrrKlang
 
         public ISound Play2D(ISoundSource source, bool playLooped, bool startPaused, bool enableSoundEffects)
         {
+            source.Plays++;
             return new ISound(source.Length, playLooped) { Paused = startPaused };
         }
 
@@ -60,6 +62,7 @@ namespace IrrKlang
     public class ISoundSource
     {
         internal readonly TimeSpan Length;
+        internal int Plays;
 
         internal ISoundSource(TimeSpan length) { Length = length; }
 

@@ -118,6 +118,28 @@ namespace Stimergy.Tests
         }
 
         [Fact]
+        public void SprayLoopFollowsTheKindInPitchAndTheCursorInPanAndStopsOnRelease()
+        {
+            using (var game = new Game())
+            {
+                game.StartLevel1();
+                var trail = game.Find<PlayerTrail>();
+                game.Mouse("Down", MouseButtons.Right, game.PixelOf(24.5f, 10.5f));
+                game.Frames(2);
+
+                var spray = Game.Get<ISound>(trail, "activeSpraySound");
+                Assert.False(spray.Paused);
+                Assert.InRange(spray.PlaybackSpeed, 0.875f, 0.925f);
+                Assert.Equal(-(24 / 96f * 0.5f - 0.25f), spray.Pan, 5);
+
+                game.Mouse("Up", MouseButtons.Right, game.PixelOf(24.5f, 10.5f));
+                game.Frames(1);
+                Assert.True(spray.Finished);
+                Assert.Null(Game.Get<ISound>(trail, "activeSpraySound"));
+            }
+        }
+
+        [Fact]
         public void EscapeGoesBackToTheSplash()
         {
             using (var game = new Game())
