@@ -31,6 +31,18 @@ namespace Stimergy.Tests
         }
 
         [Fact]
+        public void FullscreenStartSizesTheWindowToTheChosenMode()
+        {
+            var mode = new MTV3D65.TV_MODEFORMAT { Width = 800, Height = 600, Format = 32 };
+            using (var game = new Game(new EngineSettings { Fullscreen = true, FullscreenMode = mode }))
+            {
+                game.Frames(1);
+                Assert.Equal(new System.Drawing.Size(800, 600), game.Window.ClientSize);
+                Assert.Equal(800, game.Core.Engine.GetViewport().GetWidth());
+            }
+        }
+
+        [Fact]
         public void MyCoreStartsEveryAutoLoadedComponentWithItsServicesOnTheSplash()
         {
             using (var game = new Game())
