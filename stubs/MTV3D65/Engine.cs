@@ -10,7 +10,7 @@ using System.Windows.Forms;
 
 namespace MTV3D65
 {
-    public enum CONST_TV_ANGLE { TV_ANGLE_RADIAN, TV_ANGLE_DEGREE }
+    public enum CONST_TV_ANGLE { TV_ANGLE_DEGREE }
     public enum CONST_TV_KEY { TV_KEY_ESCAPE = 1 }
 
     public struct TV_MODEFORMAT
