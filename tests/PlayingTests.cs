@@ -62,19 +62,36 @@ namespace Stimergy.Tests
             {
                 game.StartLevel1();
                 var trail = game.Find<PlayerTrail>();
-                game.Mouse("Down", MouseButtons.Right, game.PixelOf(30.5f, 10.5f));
+                var first = game.PixelOf(30.5f, 10.5f);
+                var second = game.PixelOf(31.5f, 10.5f);
+                var third = game.PixelOf(32.5f, 10.5f);
+                const MouseButtons both = MouseButtons.Left | MouseButtons.Right;
+                // As Mono raises them: each event names every button down, the released one
+                // included on MouseUp, and a move follows each release.
+                game.Mouse("Down", MouseButtons.Left, first);
+                game.Mouse("Down", both, first);
                 game.Frames(2);
-                game.Mouse("Down", MouseButtons.Left, game.PixelOf(31.5f, 10.5f));
-                game.Frames(2);
+                game.Mouse("Move", both, second);
+                game.Frames(1);
 
                 Assert.True(trail.TrailCells[new Vector2(30, 10)].Repels);
                 Assert.True(trail.TrailCells[new Vector2(31, 10)].Repels);
                 Assert.Equal(28, trail.RepelJuiceLeft);
                 Assert.Equal(30, trail.AttractJuiceLeft);
-                game.Mouse("Up", MouseButtons.Right, game.PixelOf(31.5f, 10.5f));
-                game.Mouse("Up", MouseButtons.Left, game.PixelOf(31.5f, 10.5f));
+
+                game.Mouse("Up", both, second);
+                game.Mouse("Move", MouseButtons.Right, second);
+                game.Mouse("Move", MouseButtons.Right, third);
+                game.Frames(1);
+                Assert.True(trail.TrailCells[new Vector2(32, 10)].Repels);
+                game.Mouse("Up", MouseButtons.Right, third);
+                game.Mouse("Move", MouseButtons.None, third);
+                game.Frames(1);
+                game.Mouse("Move", MouseButtons.None, game.PixelOf(40.5f, 20.5f));
                 game.Frames(20);
-                var drawn = game.Pixel(game.PixelOf(30.5f, 10.5f));
+                Assert.Equal(new[] { new Vector2(30, 10), new Vector2(31, 10), new Vector2(32, 10) }, Cells(game).OrderBy(cell => cell.X));
+                Assert.Equal(30, trail.AttractJuiceLeft);
+                var drawn = game.Pixel(first);
                 Assert.True(drawn.R > 150 && drawn.G < 150 && drawn.B < 60, drawn.ToString());
             }
         }

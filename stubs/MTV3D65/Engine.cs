@@ -150,7 +150,7 @@ namespace MTV3D65
         };
 
         readonly HashSet<Keys> held = new HashSet<Keys>(), wentDown = new HashSet<Keys>();
-        readonly HashSet<MouseButtons> buttonsHeld = new HashSet<MouseButtons>(), buttonsWentDown = new HashSet<MouseButtons>();
+        MouseButtons buttonsHeld, buttonsWentDown;
         Point position;
 
         public bool Initialize(bool keyboard, bool mouse)
@@ -163,9 +163,11 @@ namespace MTV3D65
             }
             if (mouse)
             {
-                window.MouseDown += (sender, e) => { position = e.Location; buttonsHeld.Add(e.Button); buttonsWentDown.Add(e.Button); };
-                window.MouseUp += (sender, e) => { position = e.Location; buttonsHeld.Remove(e.Button); };
-                window.MouseMove += (sender, e) => position = e.Location;
+                // Under Mono an event's Button holds every button down, the released one included
+                // on MouseUp; the MouseMove that follows tells which stay held.
+                window.MouseDown += (sender, e) => { position = e.Location; buttonsHeld |= e.Button; buttonsWentDown |= e.Button; };
+                window.MouseUp += (sender, e) => { position = e.Location; buttonsHeld &= ~e.Button; };
+                window.MouseMove += (sender, e) => { position = e.Location; buttonsHeld = e.Button; };
             }
             return true;
         }
@@ -182,8 +184,9 @@ namespace MTV3D65
         {
             x = position.X;
             y = position.Y;
-            button1 = Poll(buttonsHeld, buttonsWentDown, MouseButtons.Left);
-            button2 = Poll(buttonsHeld, buttonsWentDown, MouseButtons.Right);
+            button1 = ((buttonsHeld | buttonsWentDown) & MouseButtons.Left) != 0;
+            button2 = ((buttonsHeld | buttonsWentDown) & MouseButtons.Right) != 0;
+            buttonsWentDown = MouseButtons.None;
         }
 
         static bool Poll<T>(HashSet<T> held, HashSet<T> wentDown, T item)
