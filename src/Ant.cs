@@ -510,5 +510,11 @@ namespace Stimergy
         }
 
         #endregion
+
+        protected override void DisposeInternal()
+        {
+            mesh.Destroy();
+            MaterialFactory.DeleteMaterial(materialId);
+        }
     }
 }

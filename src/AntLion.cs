@@ -130,5 +130,14 @@ namespace Stimergy {
         public override void Draw() {
             this.mesh.Render();
         }
+
+        protected override void DisposeInternal() {
+            this.mesh.Destroy();
+            this.MaterialFactory.DeleteMaterial(this.centerMat);
+            this.MaterialFactory.DeleteMaterial(this.frame1Mat);
+            this.MaterialFactory.DeleteMaterial(this.frame2Mat);
+            this.MaterialFactory.DeleteMaterial(this.frame3Mat);
+            this.MaterialFactory.DeleteMaterial(this.frame4Mat);
+        }
     }
 }

@@ -36,22 +36,24 @@ namespace Stimergy {
         /// clear of the other pits and the cloth.
         /// </summary>
         void Spawn() {
-            Vector2 minimum;
+            float minimum;
             Vector2 position;
             do {
                 position = new Vector2(RandomHelper.Random.Next(4, (int)this.GameState.LevelSize.X - 4),
                     RandomHelper.Random.Next(4, (int)this.GameState.LevelSize.Y - 4));
-                // Per axis, the smallest gap to any pit so far. It starts at MaxValue so that the
-                // first pit always passes the check against the others.
-                minimum = new Vector2(float.MaxValue, float.MaxValue);
+                // The smallest gap to any pit so far, each gap being the larger of its X and Y
+                // distances. It starts at MaxValue so that the first pit always passes the check
+                // against the others.
+                minimum = float.MaxValue;
                 foreach (var actor in this.AntLionActors) {
-                    minimum = Vector2.Minimize(MathHelper.Abs(position - actor.Emplacement), minimum);
+                    var gap = MathHelper.Abs(position - actor.Emplacement);
+                    minimum = Math.Min(Math.Max(gap.X, gap.Y), minimum);
                 }
-                // The check takes the larger axis gap, so a spot is rejected only when it is
-                // within 8 cells on both X and Y. If the level has no free spot, this loop never
-                // ends.
-                minimum = Vector2.Minimize(MathHelper.Abs(position - this.PicnicCloth.Emplacement), minimum);
-            } while (Math.Max(minimum.X, minimum.Y) <= 8);
+                // A spot is rejected only when it is within 8 cells on both X and Y of one pit or
+                // of the cloth. If the level has no free spot, this loop never ends.
+                var clothGap = MathHelper.Abs(position - this.PicnicCloth.Emplacement);
+                minimum = Math.Min(Math.Max(clothGap.X, clothGap.Y), minimum);
+            } while (minimum <= 8);
 
             var ant = new AntLion(this.Core) { Emplacement = position };
             this.Core.LoadComponent(ant);

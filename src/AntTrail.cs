@@ -90,6 +90,7 @@ namespace Stimergy
         protected override void DisposeInternal()
         {
             mesh.Destroy();
+            MaterialFactory.DeleteMaterial(materialId);
         }
 
         public override void Draw()

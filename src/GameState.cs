@@ -194,11 +194,12 @@ namespace Stimergy
         {
             if (Flags.Splash)
             {
-                // Fits a 4:3 image into the viewport: letterboxed on tall windows, pillarboxed on
-                // wide ones, e.g. 1600x900 gives 1200x900.
-                int bivouacWidth = MathHelper.Round(viewport.GetWidth() < viewport.GetHeight() ?
+                // Fits a 4:3 image into the viewport: letterboxed on windows narrower than 4:3,
+                // pillarboxed on wider ones, e.g. 1600x900 gives 1200x900 and 1280x1024 gives
+                // 1280x960.
+                int bivouacWidth = MathHelper.Round(viewport.GetWidth() * 3 < viewport.GetHeight() * 4 ?
                     viewport.GetWidth() : viewport.GetHeight() * 4 / 3f);
-                int bivouacHeight = MathHelper.Round(viewport.GetWidth() < viewport.GetHeight() ?
+                int bivouacHeight = MathHelper.Round(viewport.GetWidth() * 3 < viewport.GetHeight() * 4 ?
                     viewport.GetWidth() / 4f * 3f : viewport.GetHeight());
                 // logoTime runs from 0 to 1 over three seconds; the image's alpha follows sin -
                 // 1/2 turn plus 1, clamped, which gives 0 at the start, 1 from a quarter of the

@@ -118,10 +118,11 @@ namespace Stimergy {
             this.sinceStartedSpray += elapsedTime;
 
             if (overallPressed) {
-                // When both buttons are held, repel takes priority.
-                this.shouldRepel = repelPressed;
+                // When both buttons are held, repel takes priority while it has juice, or while
+                // attract is empty too.
+                this.shouldRepel = repelPressed && (this.RepelJuiceLeft > 0 || !releasePressed || this.AttractJuiceLeft <= 0);
                 // Spraying needs juice for the pressed kind. If attract is empty but repel is not,
-                // holding both still sprays repel.
+                // holding both still sprays repel; if repel is empty but attract is not, attract.
                 if ((repelPressed && this.RepelJuiceLeft > 0) || (releasePressed && this.AttractJuiceLeft > 0)) {
                     if (this.activeDepleteSound != null && this.activeDepleteSound.Finished) {
                         this.activeDepleteSound = null;
@@ -170,6 +171,9 @@ namespace Stimergy {
                 } else {
                     this.lastClicked = new Vector2(-1);
                     this.sinceSprayed = TimeSpan.Zero;
+                    if (this.activeSpraySound != null) {
+                        this.activeSpraySound.Paused = true;
+                    }
                     // The deplete sound starts once and is cleared only after it finishes and
                     // spraying resumes. Refill timing restarts when it starts.
                     if (this.activeDepleteSound == null) {

@@ -61,6 +61,7 @@ namespace Stimergy
         protected override void DisposeInternal()
         {
             mesh.Destroy();
+            MaterialFactory.DeleteMaterial(materialId);
         }
 
         public override void Update(TimeSpan elapsedTime)

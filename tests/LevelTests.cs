@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using ComponentFramework.Tools;
 using MTV3D65;
+using SlimDX;
 using Xunit;
 
 namespace Stimergy.Tests
@@ -95,6 +98,24 @@ namespace Stimergy.Tests
                 game.Frames(1, 46);
                 Assert.Equal(1, pits.AntLionActors.Count);
                 Assert.Equal(TimeSpan.Zero, Game.Get<TimeSpan>(gameState, "sinceChanged"));
+            }
+        }
+
+        [Fact]
+        public void PitIsPlacedBesidePitsThatAreCloseOnOneAxisEach()
+        {
+            using (var game = new Game())
+            {
+                var pits = game.Find<AntLions>();
+                // Every spot is within 8 cells of one of these pits on X and of another on Y, yet
+                // most spots are far from each single pit.
+                foreach (var at in new[] { new Vector2(12, 12), new Vector2(29, 29), new Vector2(46, 42), new Vector2(63, 12), new Vector2(80, 29), new Vector2(91, 42) })
+                    pits.AntLionActors.Add(new AntLion(game.Core) { Emplacement = at });
+                var spawn = Task.Run(() => typeof(AntLions).GetMethod("Spawn", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pits, null));
+
+                Assert.True(spawn.Wait(TimeSpan.FromSeconds(10)));
+                var placed = pits.AntLionActors.Last().Emplacement;
+                Assert.All(pits.AntLionActors.Take(6), pit => Assert.True(Math.Max(Math.Abs(pit.Emplacement.X - placed.X), Math.Abs(pit.Emplacement.Y - placed.Y)) > 8));
             }
         }
 

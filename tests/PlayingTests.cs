@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Threading;
@@ -109,6 +110,8 @@ namespace Stimergy.Tests
                 game.Frames(1);
                 Assert.Equal(41, Cells(game).Length);
                 Assert.True(trail.AttractJuiceLeft <= 0);
+                var materials = Game.Get<IDictionary<int, MTV3D65.Material>>(game.Core.Engine, "Materials");
+                var cellMaterials = trail.TrailCells.Values.Select(cell => Game.Get<int>(cell, "materialId")).ToArray();
 
                 game.Mouse("Move", MouseButtons.Left, game.PixelOf(50.5f, 25.5f));
                 game.Frames(1);
@@ -131,6 +134,7 @@ namespace Stimergy.Tests
                 Assert.Equal(30, trail.RepelJuiceLeft);
                 Assert.Empty(Cells(game));
                 Assert.Empty(game.Components.OfType<PlayerTrailCell>());
+                Assert.DoesNotContain(cellMaterials, materials.ContainsKey);
             }
         }
 

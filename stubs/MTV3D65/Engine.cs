@@ -48,7 +48,7 @@ namespace MTV3D65
         internal Color Background = Color.Black;
         internal readonly TVCamera Camera = new TVCamera();
         internal readonly Dictionary<int, Material> Materials = new Dictionary<int, Material>();
-        internal int TextureCount, FontCount;
+        internal int TextureCount, FontCount, MaterialCount;
         Bitmap backBuffer;
         string searchDirectory = "";
         readonly TVViewport viewport;

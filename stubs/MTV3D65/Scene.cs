@@ -132,10 +132,12 @@ namespace MTV3D65
 
         public int CreateMaterial()
         {
-            int id = engine.Materials.Count + 1;
+            int id = ++engine.MaterialCount;
             engine.Materials.Add(id, new Material());
             return id;
         }
+
+        public void DeleteMaterial(int material) { engine.Materials.Remove(material); }
 
         public int Duplicate(int material)
         {
