@@ -65,7 +65,7 @@ namespace Stimergy
         private static readonly TimeSpan SmellTime = TimeSpan.FromSeconds(6);
 
         private static readonly Color4 RepelColor = new Color4(12f / 255f, 206f / 255f, 1);
-        private static readonly Color4 AttactColor = new Color4(222f / 255f, 241f / 255f, 9f / 255f);
+        private static readonly Color4 AttractColor = new Color4(222f / 255f, 241f / 255f, 9f / 255f);
 
         private const int SmellRadius = 10;
 
@@ -425,10 +425,10 @@ namespace Stimergy
             // The scent tint fades from the attract or repel colour to white over SmellTime.
             if (sinceSmelled <= SmellTime)
             {
-                var clr = MathHelper.Saturate((float) sinceSmelled.Ticks/SmellTime.Ticks);
-                var f = Color4.Lerp(repelled ? RepelColor : AttactColor, new Color4(1, 1, 1), clr);
+                var whiteness = MathHelper.Saturate((float) sinceSmelled.Ticks/SmellTime.Ticks);
+                var tint = Color4.Lerp(repelled ? RepelColor : AttractColor, new Color4(1, 1, 1), whiteness);
 
-                MaterialFactory.SetEmissive(materialId, f.Red, f.Green, f.Blue, 1);
+                MaterialFactory.SetEmissive(materialId, tint.Red, tint.Green, tint.Blue, 1);
             }
 
             if (saved || killed)

@@ -261,16 +261,16 @@ namespace Stimergy
                 {
                     // The title fades in and out as one sine arch over five seconds.
                     float fade = (float)Math.Sin(MathHelper.Saturate(sinceChanged.TotalSeconds / 5) * (float)Math.PI);
-                    int title = levelNumber * 2;
+                    int titleIndex = levelNumber * 2;
                     float width = 0, height = 0;
-                    Screen2DText.TextureFont_GetTextSize(LevelTitles[title], fontId, ref width, ref height);
-                    Screen2DText.TextureFont_DrawText(LevelTitles[title],
+                    Screen2DText.TextureFont_GetTextSize(LevelTitles[titleIndex], fontId, ref width, ref height);
+                    Screen2DText.TextureFont_DrawText(LevelTitles[titleIndex],
                         (float)Math.Round(viewport.GetWidth() / 2f - width / 2),
                         (float)Math.Round(viewport.GetHeight() / 2f - height / 2),
                         Globals.RGBA(1f, 1f, 1f, fade), fontId);
                     float width2 = 0, height2 = 0;
-                    Screen2DText.TextureFont_GetTextSize(LevelTitles[title + 1], fontId, ref width2, ref height2);
-                    Screen2DText.TextureFont_DrawText(LevelTitles[title + 1],
+                    Screen2DText.TextureFont_GetTextSize(LevelTitles[titleIndex + 1], fontId, ref width2, ref height2);
+                    Screen2DText.TextureFont_DrawText(LevelTitles[titleIndex + 1],
                         (float)Math.Round(viewport.GetWidth() / 2f - width2 / 2),
                         (float)Math.Round(viewport.GetHeight() / 2f - height2 / 2 + height),
                         Globals.RGBA(1f, 1f, 1f, fade), fontId);

@@ -111,19 +111,19 @@ namespace Stimergy {
         }
 
         public override void Update(TimeSpan elapsedTime) {
-            var releasePressed = this.Mouse.LeftButton.State == ButtonState.Down;
+            var attractPressed = this.Mouse.LeftButton.State == ButtonState.Down;
             var repelPressed = this.Mouse.RightButton.State == ButtonState.Down;
-            var overallPressed = releasePressed || repelPressed;
+            var overallPressed = attractPressed || repelPressed;
 
             this.sinceStartedSpray += elapsedTime;
 
             if (overallPressed) {
                 // When both buttons are held, repel takes priority while it has juice, or while
                 // attract is empty too.
-                this.shouldRepel = repelPressed && (this.RepelJuiceLeft > 0 || !releasePressed || this.AttractJuiceLeft <= 0);
+                this.shouldRepel = repelPressed && (this.RepelJuiceLeft > 0 || !attractPressed || this.AttractJuiceLeft <= 0);
                 // Spraying needs juice for the pressed kind. If attract is empty but repel is not,
                 // holding both still sprays repel; if repel is empty but attract is not, attract.
-                if ((repelPressed && this.RepelJuiceLeft > 0) || (releasePressed && this.AttractJuiceLeft > 0)) {
+                if ((repelPressed && this.RepelJuiceLeft > 0) || (attractPressed && this.AttractJuiceLeft > 0)) {
                     if (this.activeDepleteSound != null && this.activeDepleteSound.Finished) {
                         this.activeDepleteSound = null;
                     }
