@@ -117,7 +117,7 @@ namespace Stimergy
 
             mesh = Scene.CreateMeshBuilder();
 
-            var sz = (float) RandomHelper.Between(0.85f, 0.95f);
+            var sz = RandomHelper.Between(0.85f, 0.95f);
             mesh.AddWall(-1, 0, 0, sz, 0, sz, 0);
 
             mesh.SetBlendingMode(CONST_TV_BLENDINGMODE.TV_BLEND_ALPHA);
@@ -434,7 +434,7 @@ namespace Stimergy
             if (saved || killed)
             {
                 // The gone effect runs one second: t rises from 0 to 1 with a sine ease-out.
-                var t = (float) Easing.EaseOut(
+                var t = Easing.EaseOut(
                     MathHelper.Saturate((float) sinceGone.TotalSeconds),
                     EasingType.Sine);
 

@@ -90,7 +90,7 @@ namespace Stimergy {
         }
 
         void AddTile(Vector2 position, bool startGroup) {
-            var width = (float)RandomHelper.Between(0.85, 0.95);
+            var width = RandomHelper.Between(0.85, 0.95);
             // Random widths between 0.85 and 0.95 leave small uneven gaps between tiles.
             mesh.AddWall(-1, position.X, 0, position.X + width, 0, width, position.Y, 1, 1, startGroup);
         }

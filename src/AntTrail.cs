@@ -49,7 +49,7 @@ namespace Stimergy
 
             mesh = Scene.CreateMeshBuilder();
 
-            var sz = (float)RandomHelper.Between(0.85f, 0.95f);
+            var sz = RandomHelper.Between(0.85f, 0.95f);
             // The wall is built at the cell position, so this mark is never moved after being
             // built.
             mesh.AddWall(-1, Emplacement.X, 0, Emplacement.X + sz, 0, sz, Emplacement.Y);

@@ -78,7 +78,7 @@ namespace Stimergy
                 MovingTime = RandomHelper.Random.Next(1, 4),
                 StopTime = RandomHelper.Random.Next(0, 8)
             };
-            Core.LoadComponent<Ant>(ant);
+            Core.LoadComponent(ant);
             AntActors.Add(ant);
             // Clamped after loading and registering, since the spot near the cloth can fall
             // outside the level.

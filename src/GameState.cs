@@ -222,21 +222,21 @@ namespace Stimergy
                 Screen2DText.TextureFont_GetTextSize(title, fontId, ref titleWidth, ref titleHeight);
                 Screen2DText.TextureFont_DrawTextScaled(title,
                     (float)Math.Round(viewport.GetWidth() / 2f - titleWidth * 1.5f / 2),
-                    (float)Math.Round(viewport.GetHeight() / 2f - titleHeight * 1.5f / 2 + -75),
+                    (float)Math.Round(viewport.GetHeight() / 2f - titleHeight * 1.5f / 2 - 75),
                     Globals.RGBA(0.6f, 0.6f, 0.6f, opacitySin), 1.5f, 1.5f, fontId);
 
                 title = "STIMERGY";
                 Screen2DText.TextureFont_GetTextSize(title, fontId, ref titleWidth, ref titleHeight);
                 Screen2DText.TextureFont_DrawTextScaled(title,
                     (float)Math.Round(viewport.GetWidth() / 2f - titleWidth),
-                    (float)Math.Round(viewport.GetHeight() / 2f - titleHeight + 50 + -75),
+                    (float)Math.Round(viewport.GetHeight() / 2f - titleHeight + 50 - 75),
                     Globals.RGBA(1f, 1f, 1f, opacitySin), 2f, 2f, fontId);
 
                 title = "click to start | cliquez pour commencer";
                 Screen2DText.TextureFont_GetTextSize(title, fontId, ref titleWidth, ref titleHeight);
                 Screen2DText.TextureFont_DrawTextScaled(title,
                     (float)Math.Round(viewport.GetWidth() / 2f - titleWidth / 2),
-                    (float)Math.Round(viewport.GetHeight() / 2f - titleHeight / 2 + 150 + -75),
+                    (float)Math.Round(viewport.GetHeight() / 2f - titleHeight / 2 + 150 - 75),
                     Globals.RGBA(0.3f, 0.3f, 0.3f, opacitySin), 1.0f, 1.0f, fontId);
 
                 title = "mouse left button = attraction pheromone";

@@ -114,7 +114,7 @@ namespace Stimergy
             if (timeAcc > PulseTime)
                 timeAcc -= PulseTime;
 
-            float timeFactor = (float)timeAcc.Ticks / (float)PulseTime.Ticks;
+            float timeFactor = (float)timeAcc.Ticks / PulseTime.Ticks;
             // Each material pulses between 0.8 - 1/3 and 0.8 + 1/3 (about 0.47 to 1.13) with its
             // own phase offset (0.2, 0.1, 0 of a cycle), so the three groups ripple in turn.
             MaterialFactory.SetOpacity(redMat, (float)Math.Sin((timeFactor + 0.2) * (float)(Math.PI * 2)) / 3 + 0.8f);

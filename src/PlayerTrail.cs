@@ -149,7 +149,7 @@ namespace Stimergy {
                     activeSpraySound.PlaybackSpeed = 0.025f * (float)Math.Sin(sinceSprayed.TotalSeconds * 15) + (this.shouldRepel ? 0.9f : 1f);
                     // Maps X from 0 to LevelSize.X onto a pan of 0.25 to -0.25, which is then
                     // negated.
-                    activeSpraySound.Pan = -MathHelper.Clamp((double)(vector.X / this.GameState.LevelSize.X * 0.5f - 0.25f), -1, 1);
+                    activeSpraySound.Pan = -MathHelper.Clamp(vector.X / this.GameState.LevelSize.X * 0.5f - 0.25f, -1, 1);
                     if (activeSpraySound.Paused) {
                         activeSpraySound.Paused = false;
                     }
@@ -200,10 +200,10 @@ namespace Stimergy {
             if (this.sinceRefreshed > JuiceRefreshRate) {
                 this.sinceRefreshed = TimeSpan.Zero;
 
-                if (this.AttractJuiceLeft < 30) {
+                if (this.AttractJuiceLeft < MaximumJuice) {
                     this.AttractJuiceLeft += 1;
                 }
-                if (this.RepelJuiceLeft < 30) {
+                if (this.RepelJuiceLeft < MaximumJuice) {
                     this.RepelJuiceLeft += 1;
                 }
             }
@@ -243,11 +243,9 @@ namespace Stimergy {
                 this.MaterialFactory.SetOpacity(repFlashMat, 0);
             }
 
-            var cAttractJuiceLeft = 1f;
-            var cRepelJuiceLeft = 1f;
             // Places the flash strip one unit below the bar's current top.
-            this.AttractJuiceFlash.SetPosition(0, (this.attractScale - cAttractJuiceLeft / MaximumJuice) * this.GameState.LevelSize.Y, 0);
-            this.RepelJuiceFlash.SetPosition(0, (this.repelScale - cRepelJuiceLeft / MaximumJuice) * this.GameState.LevelSize.Y, 0);
+            this.AttractJuiceFlash.SetPosition(0, (this.attractScale - 1f / MaximumJuice) * this.GameState.LevelSize.Y, 0);
+            this.RepelJuiceFlash.SetPosition(0, (this.repelScale - 1f / MaximumJuice) * this.GameState.LevelSize.Y, 0);
             this.AttractJuiceFlash.Render();
             this.RepelJuiceFlash.Render();
         }

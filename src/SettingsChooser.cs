@@ -29,7 +29,7 @@ namespace Stimergy {
         void FillResolutions() {
             TVDeviceInfo di = new TVDeviceInfo();
 
-            for (int i = 0; i < (int)di.GetDisplayModeCount(); i++) {
+            for (int i = 0; i < di.GetDisplayModeCount(); i++) {
                 TV_MODEFORMAT mode = di.GetDisplayMode(i);
                 // Keeps only 32-bit modes, one per width and height pair, so that modes and combo
                 // items stay index-aligned.
