@@ -45,7 +45,7 @@ namespace Stimergy
         private TimeSpan sinceWon;
         private TimeSpan sinceLost;
 
-        private MTV3D65.TVViewport viewport;       
+        private TVViewport viewport;
         
         public event Action Restarted = ActionHelper.NullAction;
 

@@ -15,7 +15,7 @@ namespace Stimergy
     [AutoLoad]
     class PicnicCloth : Component, IPicnicClothService
     {
-        MTV3D65.TVMesh mesh;
+        TVMesh mesh;
         int whiteMat, redMat, ditherMat;
         static readonly Color4 White = new Color4(0xE3 / 255f, 0xE3 / 255f, 0xE3 / 255f);
         static readonly Color4 Red = new Color4(0xCD / 255f, 0x73 / 255f, 0x72 / 255f);

@@ -261,12 +261,12 @@ namespace Stimergy {
                 y2 = (int)to.Y;
             bool steep = Math.Abs(y2 - y1) > Math.Abs(x2 - x1);
             if (steep) {
-                PlayerTrail.Swap(ref x1, ref y1);
-                PlayerTrail.Swap(ref x2, ref y2);
+                Swap(ref x1, ref y1);
+                Swap(ref x2, ref y2);
             }
             if (x1 > x2) {
-                PlayerTrail.Swap(ref x1, ref x2);
-                PlayerTrail.Swap(ref y1, ref y2);
+                Swap(ref x1, ref x2);
+                Swap(ref y1, ref y2);
             }
             int dX = (x2 - x1);
             int dY = Math.Abs(y2 - y1);

@@ -14,7 +14,7 @@ namespace Stimergy
     /// </summary>
     class PlayerTrailCell : Component
     {
-        MTV3D65.TVMesh mesh;
+        TVMesh mesh;
         int materialId;
 
         [ServiceDependency]

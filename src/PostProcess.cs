@@ -13,10 +13,10 @@ namespace Stimergy
     [AutoLoad]
     class PostProcess : Component
     {
-        MTV3D65.TVShader blurShader;
-        MTV3D65.TVRenderSurface mainBufferSurface;
-        MTV3D65.TVRenderSurface tempSurface;
-        MTV3D65.TVViewport viewport;
+        TVShader blurShader;
+        TVRenderSurface mainBufferSurface;
+        TVRenderSurface tempSurface;
+        TVViewport viewport;
         int viewportWidth, viewportHeight;
 
         private enum ConvolutionPass
