@@ -55,9 +55,9 @@ namespace Stimergy {
                 minimum = Math.Min(Math.Max(clothGap.X, clothGap.Y), minimum);
             } while (minimum <= 8);
 
-            var ant = new AntLion(this.Core) { Emplacement = position };
-            this.Core.LoadComponent(ant);
-            this.AntLionActors.Add(ant);
+            var antLion = new AntLion(this.Core) { Emplacement = position };
+            this.Core.LoadComponent(antLion);
+            this.AntLionActors.Add(antLion);
         }
 
         /// <summary>
@@ -65,8 +65,8 @@ namespace Stimergy {
         /// reference.
         /// </summary>
         void Restart() {
-            foreach (var ant in this.AntLionActors) {
-                this.Core.UnloadComponent(ant);
+            foreach (var antLion in this.AntLionActors) {
+                this.Core.UnloadComponent(antLion);
             }
             this.AntLionActors.Clear();
             for (int i = 0; i < GameState.Flags.AntLionCount; ++i) {

@@ -205,14 +205,14 @@ namespace Stimergy
                 // 1/2 turn plus 1, clamped, which gives 0 at the start, 1 from a quarter of the
                 // way through, then 0 after logoTime passes 1.
                 double logoTime = sinceChanged.TotalSeconds / 3;
-                float scaleSin = logoTime <= 1 ? MathHelper.Saturate(Math.Sin(logoTime * (float)(Math.PI * 2) - (float)(Math.PI / 2)) + 1) : 0;
+                float logoOpacity = logoTime <= 1 ? MathHelper.Saturate(Math.Sin(logoTime * (float)(Math.PI * 2) - (float)(Math.PI / 2)) + 1) : 0;
                 Screen2DImmediate.Settings_SetAlphaBlending(true, CONST_TV_BLENDINGMODE.TV_BLEND_ALPHA);
                 Screen2DImmediate.Draw_Texture(bivouacTex,
                     MathHelper.Round(viewport.GetWidth() / 2f - bivouacWidth / 2f),
                     MathHelper.Round(viewport.GetHeight() / 2f - bivouacHeight / 2f) - 1,
                     MathHelper.Round(viewport.GetWidth() / 2f + bivouacWidth / 2f),
                     MathHelper.Round(viewport.GetHeight() / 2f + bivouacHeight / 2f) - 1,
-                    Globals.RGBA(1f, 1f, 1f, scaleSin / 2));
+                    Globals.RGBA(1f, 1f, 1f, logoOpacity / 2));
 
                 // The text stays hidden until logoTime reaches 1 (3 s), fades in, and is fully
                 // shown from 1.5 (4.5 s).
